@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using iTextSimilarity;
 using NPOI.XWPF.UserModel;
+using Document = iTextSimilarity.Document;
 using System.Windows;
 
 namespace DocDiffPro

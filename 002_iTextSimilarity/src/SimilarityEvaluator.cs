@@ -114,7 +114,7 @@ namespace iTextSimilarity
                                     }
                                     else if (tok.tokenType == Token.NonEngChar)
                                     {
-                                        if (WhiteList.IsRedundant(tok.chr)) break;
+                                        if (WhiteList.IsRedundant(tok.chr)) continue;
                                         bHasCommonWords = true;
                                         break;
                                     }
