@@ -100,7 +100,9 @@ namespace DocDiffPro
             m_startupMsg = str;
             if (m_mainPage != null)
             {
-                m_mainPage.MessageLabel.Text = str;
+                // Web request callbacks call this from a thread-pool thread, so the label is set on
+                // the page's own thread.
+                m_mainPage.Dispatcher.Invoke(() => m_mainPage.MessageLabel.Text = str);
             }
         }
         /// <summary>

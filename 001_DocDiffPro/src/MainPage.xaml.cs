@@ -248,7 +248,7 @@ namespace DocDiffPro
             
             PercentagePrompt1.Text = app.m_doc.Similarity;
 
-            if (app.m_docSel.IsValid)
+            if (app.m_doc.IsValid)
                 ResultPrompt1.Text = string.Format(Properties.Resources.ResultFmt1, app.m_doc.Words, app.m_doc.CommonWords, app.m_doc.Percentage);
             else
                 ResultPrompt1.Text = Properties.Resources.ResultInvalid;

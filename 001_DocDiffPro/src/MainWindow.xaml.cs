@@ -177,16 +177,16 @@ namespace DocDiffPro
             }
         }
         /// <summary>
-        /// Callback for the identification request; the response is read and closed before the
-        /// IsDone test so the connection is released even when the window has already aborted the
-        /// request.
+        /// Callback for the identification request; the response, if there is one, is read and
+        /// closed before the IsDone test so the connection is released even when the window has
+        /// already aborted the request.
         /// </summary>
         public void OnIdentificationCompleted(object obj)
         {
             App app = App.Current as App;
             HttpWebRequestHolder h = (HttpWebRequestHolder)obj;
             string r = h.ResponseData.ToString();
-            h.Response.Close();
+            if (h.Response != null) h.Response.Close();
             // IsDone is set by Window_Closing after an abort, so a late completion touches no
             // state once the window is closing.
             if (!h.IsDone)
@@ -259,7 +259,7 @@ namespace DocDiffPro
             m_lastCheckDate = DateTime.Now.ToString("yyyy-MM-dd");
             HttpWebRequestHolder h = (HttpWebRequestHolder)obj;
             string r = h.ResponseData.ToString();
-            h.Response.Close();
+            if (h.Response != null) h.Response.Close();
             if (!h.IsDone)
             {
                 if (h.ResponseStatus == HttpStatusCode.OK)
