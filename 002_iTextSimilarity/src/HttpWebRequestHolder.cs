@@ -141,6 +141,11 @@ namespace iTextSimilarity
                 {
                     holder.ResponseStatus = response.StatusCode;
                 }
+                else
+                {
+                    // No response at all (refused, unreachable): the callers' OK test must fail.
+                    holder.ResponseStatus = HttpStatusCode.NotFound;
+                }
                 holder.ErrorCode = exWeb.Status;
                 holder.ErrorMessage = exWeb.Message;
                 failed = true;

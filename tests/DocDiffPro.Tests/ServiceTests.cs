@@ -135,6 +135,7 @@ namespace DocDiffPro.Tests
             var refused = new HttpWebRequestHolder();
             Assert.True(refused.CreateGet("http://127.0.0.1:" + FreePort() + "/"));
             Assert.NotEmpty(Run(refused).ErrorMessage);
+            Assert.NotEqual(HttpStatusCode.OK, refused.ResponseStatus);
         }
     }
 }
