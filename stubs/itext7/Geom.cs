@@ -13,7 +13,7 @@ namespace iText.Kernel.Geom
 
         private float[] m_vals;
 
-        public Vector(float x, float y)
+        internal Vector(float x, float y)
         {
             m_vals = new float[] { x, y };
         }
@@ -29,7 +29,7 @@ namespace iText.Kernel.Geom
         private Vector m_start;
         private Vector m_end;
 
-        public LineSegment(Vector start, Vector end)
+        internal LineSegment(Vector start, Vector end)
         {
             m_start = start;
             m_end = end;
@@ -53,7 +53,7 @@ namespace iText.IO.Font
     {
         private string m_fontName;
 
-        public FontNames(string fontName)
+        internal FontNames(string fontName)
         {
             m_fontName = fontName;
         }
@@ -68,7 +68,7 @@ namespace iText.IO.Font
     {
         private FontNames m_names;
 
-        public FontProgram(FontNames names)
+        internal FontProgram(FontNames names)
         {
             m_names = names;
         }
@@ -86,7 +86,7 @@ namespace iText.Kernel.Font
     {
         private iText.IO.Font.FontProgram m_program;
 
-        public PdfFont(iText.IO.Font.FontProgram program)
+        internal PdfFont(iText.IO.Font.FontProgram program)
         {
             m_program = program;
         }

@@ -1,7 +1,8 @@
 // A small replacement for the iText 7 text extraction classes that DocumentLoaderPdf uses: it
-// hands each word PdfPig finds on a page to the strategy as one piece of text.
+// hands the letters PdfPig reads from a page to the strategy as pieces of text, in the order the
+// page draws them, spaces included.
 using System;
-using System.Collections.Generic;
+using System.Text;
 using iText.Kernel.Geom;
 using iText.Kernel.Pdf.Canvas.Parser.Data;
 using iText.Kernel.Pdf.Canvas.Parser.Listener;
@@ -14,8 +15,8 @@ namespace iText.Kernel.Pdf.Canvas.Parser.Data
     }
 
     /// <summary>
-    /// One word. The ascent line lies one point size above the baseline and the descent line on
-    /// it, so ascent minus descent is the word's point size.
+    /// One piece of text. The ascent line lies one point size above the baseline and the descent
+    /// line on it, so ascent minus descent is the piece's point size.
     /// </summary>
     public class TextRenderInfo : IEventData
     {
@@ -24,18 +25,16 @@ namespace iText.Kernel.Pdf.Canvas.Parser.Data
         private LineSegment m_ascent;
         private iText.Kernel.Font.PdfFont m_font;
 
-        internal TextRenderInfo(Word word)
+        internal TextRenderInfo(string text, Letter first, Letter last)
         {
-            Letter first = word.Letters[0];
-            Letter last = word.Letters[word.Letters.Count - 1];
             float y = (float)first.StartBaseLine.Y;
             float x1 = (float)first.StartBaseLine.X;
             float x2 = (float)last.EndBaseLine.X;
             float size = (float)first.PointSize;
-            m_text = word.Text;
+            m_text = text;
             m_baseline = new LineSegment(new Vector(x1, y), new Vector(x2, y));
             m_ascent = new LineSegment(new Vector(x1, y + size), new Vector(x2, y + size));
-            m_font = new iText.Kernel.Font.PdfFont(new iText.IO.Font.FontProgram(new iText.IO.Font.FontNames(word.FontName)));
+            m_font = new iText.Kernel.Font.PdfFont(new iText.IO.Font.FontProgram(new iText.IO.Font.FontNames(first.FontName)));
         }
 
         public string GetText()
@@ -75,18 +74,37 @@ namespace iText.Kernel.Pdf.Canvas.Parser
     public static class PdfTextExtractor
     {
         /// <summary>
-        /// Sends every word of the page, in PdfPig's order, to the strategy and returns the words
-        /// joined by spaces.
+        /// Sends the page's letters to the strategy in drawing order, as pieces of text that end
+        /// where the baseline, font or size changes or the next letter does not start where the
+        /// last one ended, and returns the pieces joined.
         /// </summary>
         public static string GetTextFromPage(PdfPage page, SimpleTextExtractionStrategy strategy)
         {
-            List<string> texts = new List<string>();
-            foreach (Word word in page.page.GetWords())
+            StringBuilder text = new StringBuilder();
+            StringBuilder piece = new StringBuilder();
+            Letter first = null;
+            Letter last = null;
+            foreach (Letter letter in page.page.Letters)
             {
-                strategy.EventOccurred(new TextRenderInfo(word), EventType.RENDER_TEXT);
-                texts.Add(word.Text);
+                if (last != null && (letter.StartBaseLine.Y != last.StartBaseLine.Y || letter.FontName != last.FontName
+                    || letter.PointSize != last.PointSize || Math.Abs(letter.StartBaseLine.X - last.EndBaseLine.X) > 0.01))
+                {
+                    strategy.EventOccurred(new TextRenderInfo(piece.ToString(), first, last), EventType.RENDER_TEXT);
+                    piece.Clear();
+                }
+                if (piece.Length == 0)
+                {
+                    first = letter;
+                }
+                piece.Append(letter.Value);
+                text.Append(letter.Value);
+                last = letter;
             }
-            return string.Join(" ", texts);
+            if (piece.Length > 0)
+            {
+                strategy.EventOccurred(new TextRenderInfo(piece.ToString(), first, last), EventType.RENDER_TEXT);
+            }
+            return text.ToString();
         }
     }
 }

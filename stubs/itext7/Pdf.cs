@@ -8,7 +8,7 @@ namespace iText.Kernel.Exceptions
 {
     public class BadPasswordException : Exception
     {
-        public BadPasswordException(string message, Exception inner) : base(message, inner)
+        internal BadPasswordException(string message, Exception inner) : base(message, inner)
         {
         }
     }

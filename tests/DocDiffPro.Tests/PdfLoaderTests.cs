@@ -48,6 +48,38 @@ namespace DocDiffPro.Tests
         }
 
         [Fact]
+        public void TwoColumnsStayApart()
+        {
+            var builder = new PdfDocumentBuilder();
+            var font = builder.AddStandard14Font(Standard14Font.Helvetica);
+            var page = builder.AddPage(595, 842);
+            string[] left = { "Left column line one goes", "here and it continues to", "the end of this column." };
+            string[] right = { "Right column starts here", "and runs beside the left", "column on the same lines." };
+            for (int i = 0; i < 3; ++i)
+            {
+                page.AddText(left[i], 10, new PdfPoint(50, 760 - 12 * i), font);
+            }
+            for (int i = 0; i < 3; ++i)
+            {
+                page.AddText(right[i], 10, new PdfPoint(300, 760 - 12 * i), font);
+            }
+            string path = Path.GetTempFileName();
+            File.WriteAllBytes(path, builder.Build());
+
+            var doc = new Document();
+            try
+            {
+                Assert.True(DocumentLoaderPdf.LoadFile(doc, path, null));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+            Assert.Equal(":Left column line one goes here and it continues to the end of this column."
+                + "|:Right column starts here and runs beside the left column on the same lines.", Describe(doc));
+        }
+
+        [Fact]
         public void PasswordProtectedFile()
         {
             Assert.False(DocumentLoaderPdf.LoadFile(new Document(), Locked, null));
