@@ -38,7 +38,7 @@ namespace iTextSimilarity
 
         /// <summary>
         /// Builds a form-encoded POST and writes the body straight away, so a connection error
-        /// while writing throws here instead of returning false. The body is postParams.ToString(),
+        /// while writing returns false with ErrorMessage. The body is postParams.ToString(),
         /// which gives the encoded query form only when the collection came from
         /// HttpUtility.ParseQueryString.
         /// </summary>
@@ -66,9 +66,17 @@ namespace iTextSimilarity
             byte[] data = Encoding.UTF8.GetBytes(postParams.ToString());
 
             Request.ContentLength = data.Length;
-            using (System.IO.Stream requestStreams = Request.GetRequestStream())
+            try
             {
-                requestStreams.Write(data, 0, data.Length);
+                using (System.IO.Stream requestStreams = Request.GetRequestStream())
+                {
+                    requestStreams.Write(data, 0, data.Length);
+                }
+            }
+            catch (Exception ex)
+            {
+                ErrorMessage = ex.Message;
+                return false;
             }
 
             return true;

@@ -362,11 +362,11 @@ namespace iTextSimilarity
             byte[] bytes = System.Text.Encoding.UTF8.GetBytes(query.ToString());
             request.ContentLength = bytes.Length;
 
-            using(Stream stream = request.GetRequestStream()) {
-                stream.Write(bytes, 0, bytes.Length);
-            }
-
             try {
+                using(Stream stream = request.GetRequestStream()) {
+                    stream.Write(bytes, 0, bytes.Length);
+                }
+
                 // Result
                 HttpWebResponse webReqResp = request.GetResponse() as HttpWebResponse;
                 if(webReqResp.StatusCode == HttpStatusCode.OK) {

@@ -136,6 +136,10 @@ namespace DocDiffPro.Tests
             Assert.True(refused.CreateGet("http://127.0.0.1:" + FreePort() + "/"));
             Assert.NotEmpty(Run(refused).ErrorMessage);
             Assert.NotEqual(HttpStatusCode.OK, refused.ResponseStatus);
+
+            var refusedPost = new HttpWebRequestHolder();
+            Assert.False(refusedPost.Create("http://127.0.0.1:" + FreePort() + "/", HttpUtility.ParseQueryString(string.Empty)));
+            Assert.NotEmpty(refusedPost.ErrorMessage);
         }
     }
 }
