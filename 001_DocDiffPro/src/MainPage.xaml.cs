@@ -483,6 +483,8 @@ namespace DocDiffPro
                 if (app.m_orig[i] != null)
                     app.m_orig[i].ResetDocumentStatus();
             }
+            ShowTotalPercentage();
+            ShowSelectedPercentage();
             EvalDocPrompt.Text = string.Format(Properties.Resources.EvalDocInfoFmt, app.m_doc.FileName, app.m_doc.Words);
             EvaluatedFileName.Text = string.Format(Properties.Resources.ContentOfFmt, app.m_doc.FileName);
             MessageLabel.Text = Properties.Resources.EvaluatedDoc + ": " + pathName;
@@ -512,6 +514,8 @@ namespace DocDiffPro
                 if (app.m_orig[i] != null)
                     app.m_orig[i].ResetDocumentStatus();
             }
+            ShowTotalPercentage();
+            ShowSelectedPercentage();
             EvalDocPrompt.Text = string.Format(Properties.Resources.EvalDocInfoFmt, Properties.Resources.PastedText, app.m_doc.Words);
             EvaluatedFileName.Text = string.Format(Properties.Resources.ContentOfFmt, Properties.Resources.PastedText);
             MessageLabel.Text = Properties.Resources.EvaluatedDoc + ": " + Properties.Resources.PastedText;
@@ -609,7 +613,7 @@ namespace DocDiffPro
 
                     tmp = app.LoadFile(fileName);
                     // A load failure also ends the batch, and earlier files stay. tmp is then
-                    // null, but docIndex1 still points at the last file that was added.
+                    // null, so the last file added is taken again from slot docIndex1 below.
                     if (tmp == null) break;
                     
                     docIndex1 = i;
@@ -622,6 +626,7 @@ namespace DocDiffPro
             }
 
             if (docIndex1 == -1) return;
+            tmp = app.m_orig[docIndex1];
 
             // 只需要添加新文档,其他添加了的比对文档并不需要重新比对
 
@@ -672,9 +677,9 @@ namespace DocDiffPro
                 // slot index it held.
                 app.m_doc.ClearCommonFlags(app.m_docSel.DocIndex);
                 app.m_doc.ShowCommonWords(null);
-                // The total is recomputed only when more than one document remains and all are
-                // valid. Otherwise the previous totals stay as they are.
-                if (m_srcList.Count > 1)
+                // The total is recomputed when documents remain and all are valid. Removing the
+                // last one resets the evaluated document as Clear all does.
+                if (m_srcList.Count > 0)
                 {
                     bool allValid = true;
 
@@ -695,6 +700,10 @@ namespace DocDiffPro
                         int percentage = app.m_doc.CommonWords * 100 / app.m_doc.Words;
                         app.m_doc.Percentage = percentage;
                     }
+                }
+                else
+                {
+                    app.m_doc.ResetDocumentStatus();
                 }
 
                 ShowTotalPercentage();
@@ -744,6 +753,7 @@ namespace DocDiffPro
             for (int i = 0; i < MaxOriginals; ++i)
                 app.m_orig[i] = null;
 
+            ShowTotalPercentage();
             ShowSelectedPercentage();
             ShowComparedDocPrompt();
         }
@@ -887,8 +897,8 @@ namespace DocDiffPro
                     ShowSelectedPercentage();
                     if (app.m_doc != null)
                     {
-                        ShowTotalPercentage();
                         app.m_doc.Invalidate();
+                        ShowTotalPercentage();
                     }
                 }
             }
@@ -1270,6 +1280,7 @@ namespace DocDiffPro
             {
                 DocSrcListView.SelectedItem = app.m_docSel;
                 DocSrcListView.ScrollIntoView(app.m_docSel);
+                ShowSelectedPercentage();
                 ShowSelectedDocContents(true);
             }
             

@@ -167,11 +167,12 @@ namespace DocDiffPro
         }
 
         /// <summary>
-        /// Refresh navigation is cancelled so the current page is not reloaded and its state kept.
+        /// Refresh navigation is cancelled so the current page is not reloaded and its state kept,
+        /// and Forward so a manual compare page once left is not shown again stale.
         /// </summary>
         private void OnNavigating(object sender, NavigatingCancelEventArgs e)
         {
-            if (e.NavigationMode == NavigationMode.Refresh)
+            if (e.NavigationMode == NavigationMode.Refresh || e.NavigationMode == NavigationMode.Forward)
             {
                 e.Cancel = true;
             }

@@ -35,6 +35,15 @@ namespace DocDiffPro
 
             ShowResult();
             MessageLabel.Text = Properties.Resources.LegendPrompt2;
+
+            // However the page is left (its Back button, Escape or the window's Back), MainPage
+            // draws the pair again with the results made here.
+            Unloaded += (sender, e) =>
+            {
+                app.m_mainPage.ReloadSelectedDocumentPair();
+                app.m_mainPage.ShowSelectedPercentage();
+                app.m_mainPage.ShowTotalPercentage();
+            };
         }
 
         public void OnKeyDown(object sender, KeyEventArgs e)
@@ -129,13 +138,9 @@ namespace DocDiffPro
 
         private void BackButton_Click(object sender, RoutedEventArgs e)
         {
-            App app = Application.Current as App;
-
-            // The existing main page is shown again so its list of compared documents stays.
-            NavigationService.Navigate(app.m_mainPage);
-            app.m_mainPage.ReloadSelectedDocumentPair();
-            app.m_mainPage.ShowSelectedPercentage();
-            app.m_mainPage.ShowTotalPercentage();
+            // Going back shows the one main page again, kept alive with its list of compared
+            // documents.
+            NavigationService.GoBack();
         }
     }
 }
