@@ -1,6 +1,7 @@
 // Part of a small replacement for the NPOI HWPF that DocumentLoaderW2003 uses: reads a Word 97-2003
-// binary document ([MS-DOC]) through NPOI's POIFS, keeping the paragraphs of the main document with
-// their style indexes, and the style sheet.
+// binary document ([MS-DOC]) through NPOI's POIFS, keeping the paragraphs of the whole text (main
+// document, then footnotes, headers, comments, endnotes and text boxes) with their style indexes,
+// and the style sheet.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -53,8 +54,8 @@ namespace NPOI.HWPF
         }
 
         /// <summary>
-        /// Walks the main document text, CP 0 to ccpText, through the piece table and ends a
-        /// paragraph at each paragraph mark or cell mark.
+        /// Walks every piece of the piece table, which holds the main document text and then the
+        /// other parts, and ends a paragraph at each paragraph mark, cell mark or section mark.
         /// </summary>
         private static List<Paragraph> ReadParagraphs(byte[] wordDocument, byte[] table, Fib fib)
         {
@@ -75,7 +76,7 @@ namespace NPOI.HWPF
             for (int k = 0; k < n; ++k)
             {
                 int cpFirst = BitConverter.ToInt32(table, plcPcd + 4 * k);
-                int cpLim = Math.Min(BitConverter.ToInt32(table, plcPcd + 4 * (k + 1)), fib.ccpText);
+                int cpLim = BitConverter.ToInt32(table, plcPcd + 4 * (k + 1));
                 if (cpFirst >= cpLim)
                 {
                     continue;
@@ -91,7 +92,7 @@ namespace NPOI.HWPF
                 {
                     sb.Append(text[i]);
                     fc = compressed ? fcPiece / 2 + i : fcPiece + 2 * i;
-                    if (text[i] == '\r' || text[i] == '\x07')
+                    if (text[i] == '\r' || text[i] == '\x07' || text[i] == '\x0C')
                     {
                         paragraphs.Add(new Paragraph(sb.ToString(), FindIstd(wordDocument, table, fib, fc)));
                         sb.Clear();

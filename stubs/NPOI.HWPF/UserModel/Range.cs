@@ -1,5 +1,5 @@
 // Part of a small replacement for the NPOI HWPF that DocumentLoaderW2003 uses: the paragraphs of
-// the main document, in order.
+// the whole text, in order: main document first, then the other parts.
 using System.Collections.Generic;
 
 namespace NPOI.HWPF.UserModel

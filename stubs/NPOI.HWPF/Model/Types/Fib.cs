@@ -8,7 +8,6 @@ namespace NPOI.HWPF.Model.Types
     internal sealed class Fib
     {
         internal string tableStreamName;
-        internal int ccpText;
         internal int fcStshf;
         internal int fcPlcfBtePapx;
         internal int lcbPlcfBtePapx;
@@ -28,9 +27,7 @@ namespace NPOI.HWPF.Model.Types
             // fibRgFcLcbBlob, each part sized by its count.
             int pos = 32;
             pos += 2 + 2 * BitConverter.ToUInt16(wordDocument, pos);
-            int rgLw = pos + 2;
-            ccpText = BitConverter.ToInt32(wordDocument, rgLw + 12);
-            pos = rgLw + 4 * BitConverter.ToUInt16(wordDocument, pos);
+            pos += 2 + 4 * BitConverter.ToUInt16(wordDocument, pos);
             int rgFcLcb = pos + 2;
 
             // FibRgFcLcb97 holds fc/lcb pairs: fcStshf is pair 1, fcPlcfBtePapx pair 13 and
