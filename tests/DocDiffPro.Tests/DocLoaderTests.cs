@@ -8,7 +8,9 @@ namespace DocDiffPro.Tests
 {
     // Data/paper*.doc were made once from the .html beside them with
     // soffice --headless --infilter="HTML (StarWriter)" --convert-to doc; paper.doc holds 8-bit
-    // text, paper-zh.doc UTF-16 text.
+    // text, paper-zh.doc UTF-16 text. Data/sections.doc was made once from sections.fodt beside it
+    // with soffice --headless --convert-to doc: a section break ends the abstract, and a footnote
+    // follows the main text.
     public class DocLoaderTests
     {
         private static string DataPath(string name)
@@ -23,6 +25,9 @@ namespace DocDiffPro.Tests
             + "|R:Smith J. Text reuse detection. 2001.|R:Lee K. Fingerprinting documents. Online")]
         [InlineData("paper-zh.doc", "H:文件比對|:本文比較兩份文件。|:相同的句子會被標記。|HR:參考文獻"
             + "|R:王小明，文件比對，2001。|R:李四，相似度，2005。")]
+        [InlineData("sections.doc", "H:Title Of Paper|:Abstract sentence one."
+            + "|:Abstract sentence two ends the first section.|H:Introduction|:The body sentence carries a footnote."
+            + "|HR:References|R:Smith J. Text reuse detection. 2001.|R:Footnote body text here.")]
         public void LoadsHeadingsBodyAndReferences(string name, string expected)
         {
             var doc = new Document();
