@@ -7,9 +7,9 @@ using Xunit;
 namespace DocDiffPro.Tests
 {
     // Data/paper*.doc were made once from the .html beside them with
-    // soffice --headless --infilter="HTML (StarWriter)" --convert-to doc; paper.doc holds 8-bit
-    // text, paper-zh.doc UTF-16 text. Data/sections.doc was made once from sections.fodt beside it
-    // with soffice --headless --convert-to doc: a section break ends the abstract, and a footnote
+    // soffice --headless --infilter="HTML (StarWriter)" --convert-to doc; paper-zh.doc holds
+    // Chinese text. Data/sections.doc was made once from sections.fodt beside it with
+    // soffice --headless --convert-to doc: a section break ends the abstract, and a footnote
     // follows the main text.
     public class DocLoaderTests
     {

@@ -1,5 +1,5 @@
 // Part of a small replacement for the NPOI HWPF that DocumentLoaderW2003 uses: a paragraph of the
-// document's text with its paragraph mark and the index of its style.
+// document's text with its paragraph, cell or section mark and the index of its style.
 namespace NPOI.HWPF.UserModel
 {
     public class Paragraph
