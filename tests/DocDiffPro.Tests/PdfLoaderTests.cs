@@ -20,6 +20,23 @@ namespace DocDiffPro.Tests
             return string.Join("|", doc.sentences.Select(s => (s.isHeading ? "H" : "") + (s.isReference ? "R" : "") + ":" + s.ToString().Trim()));
         }
 
+        // Writes the built PDF to a temporary file and loads it as the program does.
+        private static Document Load(PdfDocumentBuilder builder)
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllBytes(path, builder.Build());
+            var doc = new Document();
+            try
+            {
+                Assert.True(DocumentLoaderPdf.LoadFile(doc, path, null));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+            return doc;
+        }
+
         [Fact]
         public void HeadingsBodyAndReferences()
         {
@@ -32,19 +49,7 @@ namespace DocDiffPro.Tests
             page.AddText("References", 16, new PdfPoint(50, 690), font);
             page.AddText("Smith J. Paper one.", 10, new PdfPoint(50, 660), font);
             page.AddText("Doe A. Paper two.", 10, new PdfPoint(50, 640), font);
-            string path = Path.GetTempFileName();
-            File.WriteAllBytes(path, builder.Build());
-
-            var doc = new Document();
-            try
-            {
-                Assert.True(DocumentLoaderPdf.LoadFile(doc, path, null));
-            }
-            finally
-            {
-                File.Delete(path);
-            }
-            Assert.Equal("H:Introduction|:The quick brown fox jumps.|:A lazy dog.|HR:References|R:Smith J. Paper one.|R:Doe A. Paper two.", Describe(doc));
+            Assert.Equal("H:Introduction|:The quick brown fox jumps.|:A lazy dog.|HR:References|R:Smith J. Paper one.|R:Doe A. Paper two.", Describe(Load(builder)));
         }
 
         [Fact]
@@ -63,20 +68,8 @@ namespace DocDiffPro.Tests
             {
                 page.AddText(right[i], 10, new PdfPoint(300, 760 - 12 * i), font);
             }
-            string path = Path.GetTempFileName();
-            File.WriteAllBytes(path, builder.Build());
-
-            var doc = new Document();
-            try
-            {
-                Assert.True(DocumentLoaderPdf.LoadFile(doc, path, null));
-            }
-            finally
-            {
-                File.Delete(path);
-            }
             Assert.Equal(":Left column line one goes here and it continues to the end of this column."
-                + "|:Right column starts here and runs beside the left column on the same lines.", Describe(doc));
+                + "|:Right column starts here and runs beside the left column on the same lines.", Describe(Load(builder)));
         }
 
         [Fact]
