@@ -420,6 +420,14 @@ namespace iTextSimilarity
             }
             // Closes whatever wrappers are still open when the last sentence ends inside a
             // heading, quotation or reference run.
+            if (isQuotation)
+            {
+                htmlTxt.Append("</i>");
+            }
+            if (isReference)
+            {
+                htmlTxt.Append("</span>");
+            }
             if (isHeading)
             {
                 if (!isHeading2)
@@ -430,14 +438,6 @@ namespace iTextSimilarity
                 {
                     htmlTxt.Append("</h2>\n");
                 }
-            }
-            if (isQuotation)
-            {
-                htmlTxt.Append("</i>");
-            }
-            if (isReference)
-            {
-                htmlTxt.Append("</span>");
             }
             htmlTxt.Append("</div></body></html>");
             return htmlTxt.ToString();

@@ -195,26 +195,34 @@ namespace iTextSimilarity
             {
                 LastError = password.Message;
                 BadPasswordError = true;
+                reader.Close();
                 return false;
             }
             catch(Exception e)
             {
                 LastError = e.Message;
+                reader.Close();
                 return false;
             }
 
             TextLineExtractionStrategy slr = new TextLineExtractionStrategy();
-            // One strategy instance is shared across pages, so a line left pending at a page end
-            // is flushed by the next page's first chunk only if its baseline differs.
-            for (int i = 1; i <= pdfDoc.GetNumberOfPages(); ++i)
+            try
             {
-                PdfTextExtractor.GetTextFromPage(pdfDoc.GetPage(i), slr);
+                // One strategy instance is shared across pages, so a line left pending at a page
+                // end is flushed by the next page's first chunk only if its baseline differs.
+                for (int i = 1; i <= pdfDoc.GetNumberOfPages(); ++i)
+                {
+                    PdfTextExtractor.GetTextFromPage(pdfDoc.GetPage(i), slr);
+                }
+                // The last pending line is never flushed by an event, so it must be flushed here or
+                // it is lost.
+                slr.Flush();
             }
-            // The last pending line is never flushed by an event, so it must be flushed here or it
-            // is lost.
-            slr.Flush();
-            pdfDoc.Close();
-            reader.Close();
+            finally
+            {
+                pdfDoc.Close();
+                reader.Close();
+            }
 
             if (slr.Lines.Count > 0)
             {

@@ -134,10 +134,7 @@ namespace iTextSimilarity
                     Token t = s.tokens[j];
                     if(t.tokenType == Token.Word && t.str.Equals(@"HYPERLINK"))
                     {
-                        s.tokens.RemoveAt(j);
-                        s.tokens.RemoveAt(j);
-                        s.tokens.RemoveAt(j);
-                        s.tokens.RemoveAt(j);
+                        s.tokens.RemoveRange(j, Math.Min(4, s.tokens.Count - j));
                         i += 4;
                         continue;
                     }

@@ -8,9 +8,9 @@ using System.Threading;
 namespace iTextSimilarity
 {
     /// <summary>
-    /// State for one asynchronous web request. The response body is read in 1 KB chunks into
-    /// ResponseData. OnCompleted fires once on success or error, and IsDone is set after it. A
-    /// 120-second timeout aborts the request.
+    /// State for one asynchronous web request. The response body is read in 1 KB chunks and
+    /// decoded as UTF-8 into ResponseData. OnCompleted fires once on success or error, and IsDone
+    /// is set after it. A 120-second timeout aborts the request.
     /// </summary>
     public class HttpWebRequestHolder
     {
@@ -29,6 +29,7 @@ namespace iTextSimilarity
         public HttpStatusCode ResponseStatus = HttpStatusCode.OK;
         public WebExceptionStatus ErrorCode = WebExceptionStatus.UnknownError;
         public string ErrorMessage = string.Empty;
+        private Decoder m_decoder = Encoding.UTF8.GetDecoder();
 
         public HttpWebRequestHolder()
         {
@@ -148,6 +149,7 @@ namespace iTextSimilarity
                 if (response != null)
                 {
                     holder.ResponseStatus = response.StatusCode;
+                    response.Close();
                 }
                 else
                 {
@@ -182,12 +184,14 @@ namespace iTextSimilarity
 
             try
             {
-                // Chunks are decoded one by one, so a multi-byte UTF-8 character split across two
-                // reads decodes wrongly.
+                // One decoder serves all chunks, so a multi-byte UTF-8 character split across two
+                // reads is kept whole.
                 int read = responseStream.EndRead(result);
                 if (read > 0)
                 {
-                    holder.ResponseData.Append(Encoding.UTF8.GetString(holder.Buffer, 0, read));
+                    char[] chars = new char[holder.m_decoder.GetCharCount(holder.Buffer, 0, read)];
+                    holder.m_decoder.GetChars(holder.Buffer, 0, read, chars, 0);
+                    holder.ResponseData.Append(chars);
                     responseStream.BeginRead(holder.Buffer, 0, BUFFER_SIZE, new AsyncCallback(ReadCallBack), holder);
                     return;
                 }

@@ -138,9 +138,9 @@ namespace iTextSimilarity
                                 tok.commonFlag = tok.commonFlagBak;
                             foreach (var tok in mstSimilarSentence.tokens)
                                 tok.commonFlag = tok.commonFlagBak;
-                            // The edit script lives on the paraphrase sentence, not the original,
-                            // so the stored script is not cleared here.
-                            mstSimilarSentence.SES[this.m_opts.DocIndex] = null;
+                            // The edit script lives on the paraphrase sentence, so it is cleared
+                            // there.
+                            sentence.SES[this.m_opts.DocIndex] = null;
 
                         }
                     }

@@ -62,7 +62,7 @@ namespace iTextSimilarity
                         if (tokens.Count > 0) tokens[tokens.Count - 1].isSpaced = true;
                     }
                 }
-                else if (char.IsPunctuation(c))
+                else if (char.IsPunctuation(c) && !c.Equals('*'))
                 {
                     Token tok;
                     bool bSymbol = true;

@@ -73,9 +73,10 @@ namespace iTextSimilarity
                 return true;
             }
 
+            System.IO.StreamReader sr = null;
             try
 	        {
-		        System.IO.StreamReader sr = new System.IO.StreamReader(pathName);
+		        sr = new System.IO.StreamReader(pathName);
 	            while((str = sr.ReadLine()) != null)
 	            {
                     nrOfLines++;
@@ -103,6 +104,8 @@ namespace iTextSimilarity
 	        }
 	        catch(Exception e)
 	        {
+                if(sr != null)
+                    sr.Close();
                 if(nrOfLines == 0)
                     m_lastError = e.Message;
                 else

@@ -357,7 +357,7 @@ namespace iTextSimilarity
                     }
                 }
 
-                if (nodes.Count == 0) return null;
+                if (nodes.Count == 0 && (it.x != m_xEnd || it.y != m_yEnd)) return null;
 
                 // Each node's coordinates point one past the token it consumed, so index k in the
                 // padded lists is token k-1 of the input.

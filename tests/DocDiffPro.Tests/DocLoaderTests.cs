@@ -10,7 +10,8 @@ namespace DocDiffPro.Tests
     // soffice --headless --infilter="HTML (StarWriter)" --convert-to doc; paper-zh.doc holds
     // Chinese text. Data/sections.doc was made once from sections.fodt beside it with
     // soffice --headless --convert-to doc: a section break ends the abstract, and a footnote
-    // follows the main text.
+    // follows the main text. Data/hyperlink.doc was made from hyperlink.html the same way as
+    // paper.doc; its body names the word HYPERLINK at a sentence end.
     public class DocLoaderTests
     {
         private static string DataPath(string name)
@@ -28,6 +29,7 @@ namespace DocDiffPro.Tests
         [InlineData("sections.doc", "H:Title Of Paper|:Abstract sentence one."
             + "|:Abstract sentence two ends the first section.|H:Introduction|:The body sentence carries a footnote."
             + "|HR:References|R:Smith J. Text reuse detection. 2001.|R:Footnote body text here.")]
+        [InlineData("hyperlink.doc", "H:Field Codes|:A link is stored as a field named|:See the page for more.")]
         public void LoadsHeadingsBodyAndReferences(string name, string expected)
         {
             var doc = new Document();

@@ -98,15 +98,21 @@ namespace DocDiffPro.Tests
             listener.Prefixes.Add(url);
             listener.Start();
             string body = null;
+            // 1023 ASCII bytes then a two-byte character, sent in two writes that split it.
+            string split = new string('a', 1023) + "é";
             var server = new Thread(() =>
             {
-                for (int i = 0; i < 2; i++)
+                for (int i = 0; i < 3; i++)
                 {
                     HttpListenerContext ctx = listener.GetContext();
                     string received = new StreamReader(ctx.Request.InputStream).ReadToEnd();
                     if (ctx.Request.HttpMethod == "POST") body = received;
-                    byte[] reply = Encoding.UTF8.GetBytes("{\"ver\":\"" + ctx.Request.HttpMethod + "\"}");
-                    ctx.Response.OutputStream.Write(reply, 0, reply.Length);
+                    byte[] reply = Encoding.UTF8.GetBytes(i == 2 ? split : "{\"ver\":\"" + ctx.Request.HttpMethod + "\"}");
+                    int first = i == 2 ? 1024 : reply.Length;
+                    ctx.Response.OutputStream.Write(reply, 0, first);
+                    ctx.Response.OutputStream.Flush();
+                    Thread.Sleep(i == 2 ? 200 : 0);
+                    ctx.Response.OutputStream.Write(reply, first, reply.Length - first);
                     ctx.Response.Close();
                 }
             });
@@ -125,6 +131,10 @@ namespace DocDiffPro.Tests
                 Assert.Equal("{\"ver\":\"POST\"}", Run(post).ResponseData.ToString());
                 Assert.Equal("dev=a+b&df2026-12=3", body);
                 Assert.Equal(HttpStatusCode.OK, post.ResponseStatus);
+
+                var news = new HttpWebRequestHolder();
+                Assert.True(news.CreateGet(url + "news.txt"));
+                Assert.Equal(split, Run(news).ResponseData.ToString());
             }
             finally
             {
