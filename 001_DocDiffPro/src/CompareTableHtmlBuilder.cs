@@ -413,8 +413,9 @@ namespace DocDiffPro
             sb.Append(Properties.Resources.EvaluatedDoc);
             sb.Append("&nbsp;(");
             sb.Append(Properties.Resources.Similarity);
-            sb.Append("&nbsp;)");
+            sb.Append("&nbsp;");
             sb.Append(m_orig.Similarity);
+            sb.Append(")");
             if (m_orig.IsManuallyCompared)
             {
                 sb.Append(Properties.Resources.ManuallyCompared);

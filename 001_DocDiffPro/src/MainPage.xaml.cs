@@ -36,6 +36,9 @@ namespace DocDiffPro
 
         private int m_curOrigI = -1;    // 当前正在比对的doc.orig索引
 
+        // The running comparison, so that a second one is not started beside it.
+        private BackgroundWorker m_worker;
+
         /// <summary>
         /// Default constructor.
         /// </summary>
@@ -552,7 +555,7 @@ namespace DocDiffPro
             if (fileNames == null) return;
             // The limit is checked on the number of dropped files plus the documents already
             // listed. AddSourceFiles still stops at the first full slot.
-            if (fileNames.Length + m_srcList.Count > MaxOriginals + 1)
+            if (fileNames.Length + m_srcList.Count > MaxOriginals)
             {
                 MessageBox.Show(Properties.Resources.Max64Docs, Properties.Resources.ComparedDoc);
                 return;
@@ -1048,6 +1051,11 @@ namespace DocDiffPro
                 return;
             }
 
+            if (m_worker != null && m_worker.IsBusy)
+            {
+                return;
+            }
+
             // 检查是否所有比对文档都已经有效
             bool needComp = false;
             for (int i = 0; i < MaxOriginals; ++i)
@@ -1074,6 +1082,7 @@ namespace DocDiffPro
             worker.DoWork += DoComparisons;
             worker.ProgressChanged += ReportComparisonProgress;
             worker.RunWorkerCompleted += ComparisonsCompleted;
+            m_worker = worker;
             worker.RunWorkerAsync();
         }
 
@@ -1327,10 +1336,14 @@ namespace DocDiffPro
             {
                 if (!app.m_doc.IsValid)
                 {
-                    // The comparison runs on a BackgroundWorker, so this call returns at once. The
-                    // report below is built from whatever results exist when the save dialog
-                    // closes.
+                    // The comparison runs on a BackgroundWorker, so this call returns at once. No
+                    // report is built while it runs; saving again after it completes uses the new
+                    // results.
                     CompareDocsButton_Click(null,null);
+                }
+                if (m_worker != null && m_worker.IsBusy)
+                {
+                    return;
                 }
 
                 Forms.SaveFileDialog dlg = new Forms.SaveFileDialog();
@@ -1521,9 +1534,13 @@ namespace DocDiffPro
 
                 if (!app.m_docSel.IsValid)
                 {
-                    // As with the full report, the comparison starts in the background and this
-                    // export does not wait for it.
+                    // As with the full report, the comparison starts in the background and no
+                    // report is built while it runs.
                     CompareDocsButton_Click(null, null);
+                }
+                if (m_worker != null && m_worker.IsBusy)
+                {
+                    return;
                 }
 
                 Forms.SaveFileDialog dlg = new Forms.SaveFileDialog();

@@ -86,8 +86,6 @@ namespace DocDiffPro
             tok.modifiedFlag |= app.m_opts.SetBit;
 
 
-            // This is set on the click itself, before OK or Cancel is chosen.
-            app.m_docSel.IsManuallyCompared = true;
             m_modified = true;
         }
 
@@ -122,7 +120,6 @@ namespace DocDiffPro
             DocumentDecoration.SetRunStyle(tok, span.Foreground, app.m_opts);
             tok.modifiedFlag |= app.m_opts.SetBit;
 
-            app.m_docSel.IsManuallyCompared = true;
             m_modified = true;
         }
 
@@ -136,6 +133,8 @@ namespace DocDiffPro
             }
 
             App app = Application.Current as App;
+            // The document counts as manually compared only once OK copies the edits back.
+            app.m_docSel.IsManuallyCompared = true;
             Sentence org = m_sentence.duplicateOf;
             Sentence cmp = m_compared.duplicateOf;
 
