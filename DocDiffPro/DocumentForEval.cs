@@ -140,8 +140,8 @@ namespace DocDiffPro
             this.CommonWords = 0;
         }
 
-        public DocumentForEval(string context)
-            : base(context)
+        public DocumentForEval(string text)
+            : base(text)
         {
             this.Title = string.Empty;
             this.Words = 0;

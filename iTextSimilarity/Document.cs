@@ -16,9 +16,9 @@ namespace iTextSimilarity
         /// Tokenizes the text once and feeds the same token list to both the SimHash and the
         /// sentence segmenter.
         /// </summary>
-        public Document(string context)
+        public Document(string text)
         {
-            List<Token> tokens = TokenSerializer.Tokenize(context);
+            List<Token> tokens = TokenSerializer.Tokenize(text);
             simHash = new SimHash(tokens);
             sentences = SentenceSegmenter.Segment(tokens);
         }

@@ -191,9 +191,9 @@ namespace iTextSimilarity
             {
                 pdfDoc = new PdfDocument(reader);
             }
-            catch(BadPasswordException password)
+            catch(BadPasswordException e)
             {
-                LastError = password.Message;
+                LastError = e.Message;
                 BadPasswordError = true;
                 reader.Close();
                 return false;
@@ -205,18 +205,18 @@ namespace iTextSimilarity
                 return false;
             }
 
-            TextLineExtractionStrategy slr = new TextLineExtractionStrategy();
+            TextLineExtractionStrategy strategy = new TextLineExtractionStrategy();
             try
             {
                 // One strategy instance is shared across pages, so a line left pending at a page
                 // end is flushed by the next page's first chunk only if its baseline differs.
                 for (int i = 1; i <= pdfDoc.GetNumberOfPages(); ++i)
                 {
-                    PdfTextExtractor.GetTextFromPage(pdfDoc.GetPage(i), slr);
+                    PdfTextExtractor.GetTextFromPage(pdfDoc.GetPage(i), strategy);
                 }
                 // The last pending line is never flushed by an event, so it must be flushed here or
                 // it is lost.
-                slr.Flush();
+                strategy.Flush();
             }
             finally
             {
@@ -224,17 +224,17 @@ namespace iTextSimilarity
                 reader.Close();
             }
 
-            if (slr.Lines.Count > 0)
+            if (strategy.Lines.Count > 0)
             {
                 float fontAvg = 0;
-                foreach (PdfTextLine line in slr.Lines)
+                foreach (PdfTextLine line in strategy.Lines)
                 {
                     fontAvg += line.fontSize;
                 }
                 // For line sizes 10, 10 and 16 the average rounds to 12, so only the 16 line
                 // becomes a heading. A document set in one size gets no headings.
-                int fontAvgInt = (int)Math.Round(fontAvg / slr.Lines.Count);
-                foreach (PdfTextLine line in slr.Lines)
+                int fontAvgInt = (int)Math.Round(fontAvg / strategy.Lines.Count);
+                foreach (PdfTextLine line in strategy.Lines)
                 {
                     if (line.fontSize > fontAvgInt)
                     {
@@ -247,42 +247,41 @@ namespace iTextSimilarity
             // Merge text lines.
             PdfTextLine prevLine = null;
             bool foundRef = false;
-            foreach (PdfTextLine line in slr.Lines)
+            foreach (PdfTextLine line in strategy.Lines)
             {
-                // Despite its name, isNewPara true means continue the current paragraph with a
-                // space. False means a break.
-                bool isNewPara = true;
+                // True continues the current paragraph with a space; false means a break.
+                bool continuesPara = true;
                 if (prevLine != null)
                 {
                     if (line.isHeading != prevLine.isHeading)
                     {
-                        isNewPara = false;
+                        continuesPara = false;
                     }
                     else if (line.fontSize != prevLine.fontSize)
                     {
-                        isNewPara = false;
+                        continuesPara = false;
                     }
                     else if (line.pageNum == prevLine.pageNum)
                     {
                         // PDF y grows upward, so the next line has a smaller baseline. A drop of
                         // more than 1.5 times the font size, for example over 15 at size 10,
                         // starts a new paragraph. A page change alone does not.
-                        int oneLine = (prevLine.baseLine - line.baseLine);
+                        int lineGap = (prevLine.baseLine - line.baseLine);
                         int threshold = prevLine.fontSize * 3 / 2;
-                        if (oneLine > threshold)
+                        if (lineGap > threshold)
                         {
-                            isNewPara = false;
+                            continuesPara = false;
                         }
                     }
                     // Inside the references, a line that starts further left than the previous one
                     // is taken as a new entry.
                     if (foundRef && line.left < prevLine.left)
                     {
-                        isNewPara = false;
+                        continuesPara = false;
                     }
                 }
 
-                if (isNewPara == false)
+                if (continuesPara == false)
                 {
                     if (prevLine.isHeading)
                     {
@@ -331,8 +330,7 @@ namespace iTextSimilarity
 
             if (sb.Length > 0)
             {
-                string paraText = sb.ToString();
-                FlushCurParagraph(doc, prevLine, paraText, foundRef);
+                FlushCurParagraph(doc, prevLine, sb.ToString(), foundRef);
             }
 
             return true;
@@ -344,24 +342,24 @@ namespace iTextSimilarity
         /// </summary>
         private static void FlushCurParagraph(Document doc, PdfTextLine line, string paraText, bool isReference)
         {
-            List<Sentence> curentences;
+            List<Sentence> curSentences;
             List<Token> tokens = TokenSerializer.Tokenize(paraText);
 
             if (!isReference)
             {
-                curentences = SentenceSegmenter.Segment(tokens);
+                curSentences = SentenceSegmenter.Segment(tokens);
             }
             else
             {
-                curentences = SentenceSegmenter.SegmentByReturn(tokens);
+                curSentences = SentenceSegmenter.SegmentByReturn(tokens);
             }
-            foreach (Sentence s in curentences)
+            foreach (Sentence s in curSentences)
             {
                 s.isHeading = line.isHeading;
                 s.isReference = isReference;
             }
 
-            doc.sentences.AddRange(curentences);
+            doc.sentences.AddRange(curSentences);
         }
     }
 }

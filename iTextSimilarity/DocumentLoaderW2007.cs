@@ -62,8 +62,8 @@ namespace iTextSimilarity
                         // Flush text before heading.
                         if (sb.Length > 0)
                         {
-                            List<Sentence> curentences = SentenceSegmenter.Segment(TokenSerializer.Tokenize(sb.ToString()));
-                            doc.sentences.AddRange(curentences);
+                            List<Sentence> curSentences = SentenceSegmenter.Segment(TokenSerializer.Tokenize(sb.ToString()));
+                            doc.sentences.AddRange(curSentences);
                             sb.Clear();
                         }
 
@@ -98,20 +98,20 @@ namespace iTextSimilarity
                 }
                 else
                 {
-                    List<Sentence> curentences = SentenceSegmenter.SegmentByReturn(TokenSerializer.Tokenize(txt));
-                    foreach (Sentence s in curentences)
+                    List<Sentence> curSentences = SentenceSegmenter.SegmentByReturn(TokenSerializer.Tokenize(txt));
+                    foreach (Sentence s in curSentences)
                     {
                         s.isReference = true;
                     }
-                    doc.sentences.AddRange(curentences);
+                    doc.sentences.AddRange(curSentences);
                     continue;
                 }
             }
 
             if (sb.Length > 0)
             {
-                List<Sentence> curentences = SentenceSegmenter.Segment(TokenSerializer.Tokenize(sb.ToString()));
-                doc.sentences.AddRange(curentences);
+                List<Sentence> curSentences = SentenceSegmenter.Segment(TokenSerializer.Tokenize(sb.ToString()));
+                doc.sentences.AddRange(curSentences);
                 sb.Clear();
             }
 

@@ -69,9 +69,9 @@ namespace iTextSimilarity
             Request.ContentLength = data.Length;
             try
             {
-                using (System.IO.Stream requestStreams = Request.GetRequestStream())
+                using (System.IO.Stream requestStream = Request.GetRequestStream())
                 {
-                    requestStreams.Write(data, 0, data.Length);
+                    requestStream.Write(data, 0, data.Length);
                 }
             }
             catch (Exception ex)

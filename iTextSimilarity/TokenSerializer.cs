@@ -247,10 +247,10 @@ namespace iTextSimilarity
                             word.Clear();
                         }
 
-                        Token cjoTok = new Token();
-                        cjoTok.tokenType = Token.NonEngChar;
-                        cjoTok.chr = c;
-                        tokens.Add(cjoTok);
+                        Token cjkTok = new Token();
+                        cjkTok.tokenType = Token.NonEngChar;
+                        cjkTok.chr = c;
+                        tokens.Add(cjkTok);
                         bNewEnglish = false;
                         bNewNumber = false;
                     }

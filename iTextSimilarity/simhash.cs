@@ -28,7 +28,7 @@ namespace iTextSimilarity
                 char[] chars = str.ToCharArray();
                 foreach (var c in chars)
                 {
-                    hash = (new BigInteger((int)c) + ((hash << 6) + (hash << 16) - hash)) & mask;
+                    hash = (new BigInteger(c) + ((hash << 6) + (hash << 16) - hash)) & mask;
                 }
                 return (ulong)hash;
             }
@@ -151,7 +151,7 @@ namespace iTextSimilarity
             ulong r = 0;
             for (int i = 0; i < 16; i++)
             {
-                r = tmp & (ulong)0x000000000000000f;
+                r = tmp & 0x000000000000000f;
                 tmp = tmp >> 4;
                 build.Insert(0, m_hexChars[(int)r]);
             }
@@ -168,7 +168,7 @@ namespace iTextSimilarity
             ulong r = 0;
             for (int i = 0; i < 16; i++)
             {
-                r = tmp & (ulong)0x000000000000000f;
+                r = tmp & 0x000000000000000f;
                 tmp = tmp >> 4;
                 build.Insert(0, m_binStrs[(int)r]);
             }
