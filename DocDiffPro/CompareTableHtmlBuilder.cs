@@ -62,14 +62,14 @@ namespace DocDiffPro
             // The paraphrase side gets "par" anchor ids and links to "orig" anchors scrolled
             // inside orig_div; the original side is the mirror. Swapping one of these breaks the
             // pair() lookup.
-            string header = "par";
+            string anchorPrefix = "par";
             string counterpart = "orig";
-            string svrName = "orig_div";
+            string containerName = "orig_div";
             if (focusedOnOrig)
             {
-                header = "orig";
+                anchorPrefix = "orig";
                 counterpart = "par";
-                svrName = "par_div";
+                containerName = "par_div";
             }
 
             foreach (Sentence sen in doc.sentences)
@@ -195,8 +195,8 @@ namespace DocDiffPro
                         // Anchor ids rely on SenID, so ToString must number sentences before this
                         // runs. Example: sentence 5 matched with original 12 gives "par5" linked
                         // to "orig12".
-                        string anchor = header + sen.SenID.ToString();
-                        string anchor2 = counterpart + similar.SenID.ToString();
+                        string anchor = anchorPrefix + sen.SenID.ToString();
+                        string counterpartAnchor = counterpart + similar.SenID.ToString();
 
                         sb.Append("<a id='");
                         sb.Append(anchor);
@@ -205,9 +205,9 @@ namespace DocDiffPro
                         sb.Append("' href=\"javascript: pair('");
                         sb.Append(anchor);
                         sb.Append("', '");
-                        sb.Append(anchor2);
+                        sb.Append(counterpartAnchor);
                         sb.Append("', '");
-                        sb.Append(svrName);
+                        sb.Append(containerName);
                         sb.Append("')\">");
                     }
 
@@ -431,7 +431,7 @@ namespace DocDiffPro
             sb.Append("</tr>\n");
             sb.Append("<tr valign=\"top\">\n");
             sb.Append("<td style=\"width:50%;min-width:400px;min-height:500px\">\n");
-            // These div ids must match svrName in CreateHtmlPart, which pair() scrolls.
+            // These div ids must match containerName in CreateHtmlPart, which pair() scrolls.
             sb.Append("<div id=\"par_div\" style=\"width:100%; height: 100%; overflow:auto\">\n");
             sb.Append(parHtml);
             sb.Append("</div></td>\n");

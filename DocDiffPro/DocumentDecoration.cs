@@ -28,11 +28,11 @@ namespace DocDiffPro
                 if (m_underline == null)
                 {
                     m_underline = new TextDecorationCollection();
-                    TextDecoration s_strikethrough = new TextDecoration();
-                    s_strikethrough.Pen = new Pen(Brushes.Red, 1);
-                    s_strikethrough.PenThicknessUnit = TextDecorationUnit.FontRecommended;
-                    s_strikethrough.Location = TextDecorationLocation.Underline;
-                    m_underline.Add(s_strikethrough);
+                    TextDecoration underline = new TextDecoration();
+                    underline.Pen = new Pen(Brushes.Red, 1);
+                    underline.PenThicknessUnit = TextDecorationUnit.FontRecommended;
+                    underline.Location = TextDecorationLocation.Underline;
+                    m_underline.Add(underline);
                 }
                 return m_underline;
             }

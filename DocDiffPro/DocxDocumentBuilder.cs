@@ -168,7 +168,7 @@ namespace DocDiffPro
                 }
                 // No paragraph is created after the final sentence, so the document does not end
                 // with an empty one.
-                if (aSen.carryReturn && !((Object)aSen).Equals(m_doc.sentences.Last()))
+                if (aSen.carryReturn && !aSen.Equals(m_doc.sentences.Last()))
                 {
                     paragraph = provider.CreateParagraph();
                 }

@@ -34,7 +34,7 @@ namespace DocDiffPro
         /// </summary>
         private bool m_focusedOnOrig;
 
-        private int m_curOrigI = -1;    // 当前正在比对的doc.orig索引
+        private int m_curOrigIndex = -1;    // 当前正在比对的doc.orig索引
 
         // The running comparison, so that a second one is not started beside it.
         private BackgroundWorker m_worker;
@@ -571,7 +571,7 @@ namespace DocDiffPro
             DocumentForEval tmp = null;
             // Stays -1 when no file was added. The method then returns without touching the
             // selection or invalidating anything.
-            int docIndex1 = -1;   // 最近添加的比对文档索引, 用于试图避免bug: DocSrcListView.SelectedIndex = -1;
+            int lastDocIndex = -1;   // 最近添加的比对文档索引, 用于试图避免bug: DocSrcListView.SelectedIndex = -1;
 
             foreach (var fileName in files)
             {
@@ -616,11 +616,11 @@ namespace DocDiffPro
 
                     tmp = app.LoadFile(fileName);
                     // A load failure also ends the batch, and earlier files stay. tmp is then
-                    // null, so the last file added is taken again from slot docIndex1 below.
+                    // null, so the last file added is taken again from slot lastDocIndex below.
                     if (tmp == null) break;
                     
-                    docIndex1 = i;
-                    app.m_orig[docIndex1] = tmp;
+                    lastDocIndex = i;
+                    app.m_orig[lastDocIndex] = tmp;
                     // DocIndex equals the slot index. Removal frees that slot, and later lookups
                     // such as similarTo and ClearCommonFlags rely on the two being the same.
                     tmp.DocIndex = i;
@@ -628,8 +628,8 @@ namespace DocDiffPro
                 }
             }
 
-            if (docIndex1 == -1) return;
-            tmp = app.m_orig[docIndex1];
+            if (lastDocIndex == -1) return;
+            tmp = app.m_orig[lastDocIndex];
 
             // 只需要添加新文档,其他添加了的比对文档并不需要重新比对
 
@@ -644,7 +644,7 @@ namespace DocDiffPro
             // file so the panes and the list agree.
             DocSrcListView.SelectedItem = tmp;
             app.m_docSel = tmp;
-            app.m_opts.DocIndex = docIndex1;
+            app.m_opts.DocIndex = lastDocIndex;
 
             // 当列表框中添加过多文档时，会很麻烦
             DocSrcListView.ScrollIntoView(tmp);
@@ -700,8 +700,7 @@ namespace DocDiffPro
                         app.m_doc.CommonWords = app.m_doc.CountTotalCommonWords(app.m_opts);
                         // Same truncating integer percentage as after a comparison, and Words must
                         // not be 0.
-                        int percentage = app.m_doc.CommonWords * 100 / app.m_doc.Words;
-                        app.m_doc.Percentage = percentage;
+                        app.m_doc.Percentage = app.m_doc.CommonWords * 100 / app.m_doc.Words;
                     }
                 }
                 else
@@ -783,15 +782,15 @@ namespace DocDiffPro
             // A sentence's similarTo array is indexed by DocIndex, which is the m_orig slot of a
             // compared document. The slot of the document currently shown is taken from
             // m_opts.DocIndex.
-            Sentence sent2 = span.Sentence.similarTo[app.m_opts.DocIndex];
+            Sentence counterpart = span.Sentence.similarTo[app.m_opts.DocIndex];
             // A sentence counts as present only if it has a visual object, meaning it is rendered
             // in a flow document. Otherwise there is nothing to scroll to.
-            if (sent2 != null && sent2.visualObj != null)
+            if (counterpart != null && counterpart.visualObj != null)
             {
-                SentenceSpan span2 = sent2.visualObj as SentenceSpan;
-                app.m_docSel.SelectedSpan = span2;
-                span2.Background = Brushes.Yellow;
-                span2.Para.BringIntoView();
+                SentenceSpan counterpartSpan = counterpart.visualObj as SentenceSpan;
+                app.m_docSel.SelectedSpan = counterpartSpan;
+                counterpartSpan.Background = Brushes.Yellow;
+                counterpartSpan.Para.BringIntoView();
             }
         }
 
@@ -817,13 +816,13 @@ namespace DocDiffPro
             // Going the other way, copiedby points from a compared sentence to its counterpart in
             // the evaluated document. A null value means no counterpart, and nothing is
             // highlighted.
-            Sentence sent2 = span.Sentence.copiedby;
-            if (sent2 != null && sent2.visualObj != null)
+            Sentence counterpart = span.Sentence.copiedby;
+            if (counterpart != null && counterpart.visualObj != null)
             {
-                SentenceSpan span2 = sent2.visualObj as SentenceSpan;
-                app.m_doc.SelectedSpan = span2;
-                span2.Background = Brushes.Yellow;
-                span2.Para.BringIntoView();
+                SentenceSpan counterpartSpan = counterpart.visualObj as SentenceSpan;
+                app.m_doc.SelectedSpan = counterpartSpan;
+                counterpartSpan.Background = Brushes.Yellow;
+                counterpartSpan.Para.BringIntoView();
             }
         }
 
@@ -1095,7 +1094,7 @@ namespace DocDiffPro
             // Get the BackgroundWorker that raised this event.
             BackgroundWorker worker = sender as BackgroundWorker;
             App app = Application.Current as App;
-            m_curOrigI = -1;
+            m_curOrigIndex = -1;
 
             // Slots are scanned in index order, not list order. Only documents that are present
             // and invalid are compared, so a rerun skips results that are still valid.
@@ -1122,15 +1121,14 @@ namespace DocDiffPro
                     // Written on the worker thread and read by ReportComparisonProgress on the UI
                     // thread, so the status text names the document being compared. The value -1
                     // means no document has started yet.
-                    m_curOrigI = i;
+                    m_curOrigIndex = i;
                     SimilarityEvaluator engine = new SimilarityEvaluator(opts);
                     engine.Worker = worker;
                     app.m_orig[i].CommonWords = engine.Evaluate(app.m_orig[i], app.m_doc);
                     // Integer percentage, truncated toward zero: 37 common words out of 250 gives
                     // 3700 / 250 = 14. If Words is 0 this throws on the worker thread, and
                     // BackgroundWorker hands the exception to ComparisonsCompleted as e.Error.
-                    int percentage = app.m_orig[i].CommonWords * 100 / app.m_doc.Words;
-                    app.m_orig[i].Percentage = percentage;
+                    app.m_orig[i].Percentage = app.m_orig[i].CommonWords * 100 / app.m_doc.Words;
                     // The result is saved as soon as it is computed. This happens before the next
                     // slot starts, so a cancelled run keeps the documents already finished.
                     app.m_orig[i].BackupCurrentResults();
@@ -1146,10 +1144,10 @@ namespace DocDiffPro
         /// </summary>
         private void ReportComparisonProgress(object sender, ProgressChangedEventArgs e)
         {
-            if (m_curOrigI != -1)
+            if (m_curOrigIndex != -1)
             {
                 App app = Application.Current as App;
-                MessageLabel.Text = string.Format(Properties.Resources.ComparingWithDoc, app.m_orig[m_curOrigI].FileName);
+                MessageLabel.Text = string.Format(Properties.Resources.ComparingWithDoc, app.m_orig[m_curOrigIndex].FileName);
             }
             
             this.CompareProgBar.Value = e.ProgressPercentage;
@@ -1172,8 +1170,7 @@ namespace DocDiffPro
                 if (!app.m_doc.IsValid)
                 {
                     app.m_doc.CommonWords = app.m_doc.CountTotalCommonWords(app.m_opts);
-                    int percentage = app.m_doc.CommonWords * 100 / app.m_doc.Words;
-                    app.m_doc.Percentage = percentage;
+                    app.m_doc.Percentage = app.m_doc.CommonWords * 100 / app.m_doc.Words;
                 }
 
                 ShowTotalPercentage();
@@ -1299,7 +1296,7 @@ namespace DocDiffPro
         private void SaveReportButton_Click(object sender, RoutedEventArgs e)
         {
             App app = Application.Current as App;
-            int sortItemIndex = 0; 
+            int menuItemIndex = 0; 
             // 点“保存报告”按钮，弹出菜单
             if (sender.Equals(SaveReportButton))
             {
@@ -1315,11 +1312,11 @@ namespace DocDiffPro
             {
                 ContextMenu menu = sender as ContextMenu;
                 MenuItem item = e.Source as MenuItem;
-                sortItemIndex = menu.Items.IndexOf(item);
+                menuItemIndex = menu.Items.IndexOf(item);
             }
             // Menu positions: 0 all reports as .docx, 1 selected report as .docx, 2 selected
             // report as .html. Anything beyond these is ignored.
-            if (sortItemIndex > 2)
+            if (menuItemIndex > 2)
                 return;
 
             if (app.m_doc == null)
@@ -1332,7 +1329,7 @@ namespace DocDiffPro
                 return;
             }
 
-            if (sortItemIndex == 0)
+            if (menuItemIndex == 0)
             {
                 if (!app.m_doc.IsValid)
                 {
@@ -1503,12 +1500,12 @@ namespace DocDiffPro
                         DocxTableCellProvider cellProvider = new DocxTableCellProvider(xTab.GetRow(1).GetCell(0));
                         // Each cell is built with this document's DocIndex so only sentences
                         // shared with it are marked.
-                        DocxDocumentBuilder builder2 = new DocxDocumentBuilder(app.m_doc, doc.DocIndex);
-                        builder2.ToXWPFDocument(cellProvider);
+                        DocxDocumentBuilder evaluatedCellBuilder = new DocxDocumentBuilder(app.m_doc, doc.DocIndex);
+                        evaluatedCellBuilder.ToXWPFDocument(cellProvider);
 
                         cellProvider = new DocxTableCellProvider(xTab.GetRow(1).GetCell(1));
-                        DocxDocumentBuilder builder3 = new DocxDocumentBuilder(doc, doc.DocIndex);
-                        builder3.ToXWPFDocument(cellProvider);
+                        DocxDocumentBuilder comparedCellBuilder = new DocxDocumentBuilder(doc, doc.DocIndex);
+                        comparedCellBuilder.ToXWPFDocument(cellProvider);
                     }
 
                     try
@@ -1545,7 +1542,7 @@ namespace DocDiffPro
 
                 Forms.SaveFileDialog dlg = new Forms.SaveFileDialog();
                 dlg.OverwritePrompt = true;
-                if (sortItemIndex == 1)
+                if (menuItemIndex == 1)
                 {
                     dlg.Filter = "MS Word files (*.docx)|*.docx";
                     dlg.Title = Properties.Resources.SaveDocxIndividual;
@@ -1604,12 +1601,12 @@ namespace DocDiffPro
 
                         // 第2行为被比较的两个文档
                         DocxTableCellProvider cellProvider = new DocxTableCellProvider(xTab.GetRow(1).GetCell(0));
-                        DocxDocumentBuilder builder2 = new DocxDocumentBuilder(app.m_doc, app.m_opts.DocIndex);
-                        builder2.ToXWPFDocument(cellProvider);
+                        DocxDocumentBuilder evaluatedCellBuilder = new DocxDocumentBuilder(app.m_doc, app.m_opts.DocIndex);
+                        evaluatedCellBuilder.ToXWPFDocument(cellProvider);
 
                         cellProvider = new DocxTableCellProvider(xTab.GetRow(1).GetCell(1));
-                        DocxDocumentBuilder builder1 = new DocxDocumentBuilder(app.m_docSel, app.m_opts.DocIndex);
-                        builder1.ToXWPFDocument(cellProvider);
+                        DocxDocumentBuilder comparedCellBuilder = new DocxDocumentBuilder(app.m_docSel, app.m_opts.DocIndex);
+                        comparedCellBuilder.ToXWPFDocument(cellProvider);
 
                         try
                         {
@@ -1625,7 +1622,7 @@ namespace DocDiffPro
                         }
                     }
                 }
-                else if (sortItemIndex == 2)
+                else if (menuItemIndex == 2)
                 {
                     dlg.Filter = "HTML files (*.html)|*.html";
                     dlg.Title = Properties.Resources.SaveHtmlIndividual;
